@@ -1,0 +1,13 @@
+using BarRaider.SdTools;
+
+namespace Cubendo
+{
+    public static class UserSettings
+    {
+        public static void CleanUp()
+        {
+            if (MyLogger.ShouldILog)
+                MyLogger.Log(TracingLevel.DEBUG, "UserSettings:CleanUp [done]");
+        }
+    }
+}

@@ -162,8 +162,10 @@ namespace StreamDeck.Tests
             Assert.Equal(expected, GlobalSettings.NewsToDisplay("2.1", connection));
             Assert.Equal(string.Empty, GlobalSettings.NewsToDisplay("9.0", connection));
 
-            // A get sent now comes first unless the news was saved.
+            // A get sent now comes first unless the news was saved; a save also sends its own get,
+            // which is not awaited, so all three are waited for before the socket closes.
             await connection.GetGlobalSettingsAsync();
+            await Message(expected == string.Empty ? 0 : 2);
             JObject first = await Message(0);
             Assert.Equal(expected == string.Empty ? "getGlobalSettings" : "setGlobalSettings", (string)first["event"]);
             if (expected != string.Empty)

@@ -29,7 +29,7 @@ namespace StreamDeck.Tests
         public async Task InitializeAsync()
         {
             foreach ((string name, object value) in new (string, object)[] { ("NewsDisplayed", false), ("ExistingButtonsPresent", false),
-                ("IgnoreReceivedSettings", false), ("ReceivedGlobalSettinsgAt", DateTime.MinValue), ("IsInitialized", false),
+                ("IgnoreReceivedSettings", false), ("ReceivedGlobalSettingsAt", DateTime.MinValue), ("IsInitialized", false),
                 ("IsReceived", false), ("globalSettings", new GlobalSettings()) })
             {
                 SetField(name, value);
@@ -120,7 +120,7 @@ namespace StreamDeck.Tests
             GlobalSettings.ReceivedGlobalSettings(await AppReply());
             Assert.Equal("In A", Settings.selectedMidiInPort);
 
-            SetField("ReceivedGlobalSettinsgAt", DateTime.MinValue);
+            SetField("ReceivedGlobalSettingsAt", DateTime.MinValue);
             GlobalSettings.ReceivedGlobalSettings(await AppReply());
             Assert.Equal("In B", DawController.MidiInPort);
             Assert.True(Settings.verifyPorts);

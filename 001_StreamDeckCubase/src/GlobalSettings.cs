@@ -14,7 +14,7 @@ namespace StreamDeck_Cubase
         private static bool NewsDisplayed = false;
         static bool ExistingButtonsPresent = false;
         private static bool IgnoreReceivedSettings = false;
-        private static DateTime ReceivedGlobalSettinsgAt = DateTime.MinValue;
+        private static DateTime ReceivedGlobalSettingsAt = DateTime.MinValue;
         internal static bool IsInitialized = false;
         internal static bool IsReceived = false;
 
@@ -149,7 +149,7 @@ namespace StreamDeck_Cubase
             {
                 // Payloads arriving within one second of the last accepted one are dropped, which
                 // also swallows the echo of a quick save.
-                if (DateTime.Now - ReceivedGlobalSettinsgAt > TimeSpan.FromMilliseconds(1000))
+                if (DateTime.Now - ReceivedGlobalSettingsAt > TimeSpan.FromMilliseconds(1000))
                 {
                     List<JToken> tokens = payload.Settings.Children().ToList();
 
@@ -205,7 +205,7 @@ namespace StreamDeck_Cubase
                         catch { }
                     }
 
-                    ReceivedGlobalSettinsgAt = DateTime.Now;
+                    ReceivedGlobalSettingsAt = DateTime.Now;
 
                     if (MyLogger.ShouldILog)
                         MyLogger.Log(TracingLevel.DEBUG, $"GlobalSettings:ReceivedGlobalSettings [" +

@@ -30,12 +30,11 @@ namespace StreamDeck_Cubase
             return x.InternalName == y.InternalName;
         }
 
-        public override int GetHashCode(DisplayKeyCategory product)
+        public override int GetHashCode(DisplayKeyCategory category)
         {
-            if (product == null) { return 0; }
+            if (category == null) { return 0; }
             // A null InternalName hashes to 0, the same as a null category.
-            int hCode = (product.InternalName == null) ? 0 : product.InternalName.GetHashCode();
-            return hCode;
+            return (category.InternalName == null) ? 0 : category.InternalName.GetHashCode();
         }
     }
 }

@@ -108,17 +108,12 @@ namespace StreamDeck_Nuendo
         /// <summary>
         /// Hash uses only InternalName so it stays consistent with Equals.
         /// </summary>
-        public override int GetHashCode(DisplayKeyCategory product)
+        public override int GetHashCode(DisplayKeyCategory category)
         {
-            if (Object.ReferenceEquals(product, null))
+            if (Object.ReferenceEquals(category, null))
                 return 0;
 
-            int hashName = product.InternalName == null ? 0 : product.InternalName.GetHashCode();
-
-            int hashCode = hashName;
-
-            //Calculate the hash code for the product.
-            return hashCode;
+            return category.InternalName == null ? 0 : category.InternalName.GetHashCode();
         }
     }
 
